@@ -2,8 +2,6 @@ namespace Extension_Indexer {
 	using System.Windows;
 	using System.Windows.Controls;
 
-	public enum MessageListBoxButton { OK, YesNo };
-
 	/// <summary>
 	/// Logica di interazione per MessageListBox.xaml
 	/// </summary>
