@@ -523,7 +523,7 @@ namespace Extension_Indexer {
 
                 this.totalFileSize.setText("(Tot: %)", totalFileSize);
             } else {
-                this.totalFileSize.Content = "";
+                this.totalFileSize.setText("", 0);
             }
         }
 
