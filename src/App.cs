@@ -16,7 +16,7 @@ namespace Extension_Indexer
             // The first command-line argument starts a scan only when it names an existing folder;
             // otherwise the window opens idle.
             if (e.Args.Length > 0 && System.IO.Directory.Exists(e.Args[0]))
-                window.startNewScan(e.Args[0]);
+                window.startNewScan(System.IO.Path.GetFullPath(e.Args[0]));
         }
     }
 }
