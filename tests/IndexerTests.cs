@@ -27,7 +27,7 @@ namespace Extension_Indexer.Tests
 
         private string createFile(string relativePath)
         {
-            string path = Path.Combine(baseDirectory, relativePath);
+            string path = pathOf(relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, relativePath);
             return path;
