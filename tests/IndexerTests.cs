@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Extension_Indexer.Core;
 using Xunit;
@@ -110,6 +111,38 @@ namespace Extension_Indexer.Tests
             Assert.Equal(new[] { pathOf(Path.Combine("sub", "b.txt")) }, indexer.getFileListByExtension(".txt"));
         }
 
+        /// <summary>
+        /// The test holds the index lock, as a thread reading the lists does, so the scan
+        /// thread waits for it (WaitSleepJoin) while the rescan is asked for.
+        /// </summary>
+        [Fact]
+        public void updateAbortsAScanThatWaitsForTheIndex()
+        {
+            createFile("a.txt");
+            Indexer indexer = new Indexer(baseDirectory);
+            object index = typeof(Indexer).GetField("extensionsIndex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(indexer);
+            Thread oldScan = (Thread)typeof(Indexer).GetField("scanThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(indexer);
+            Thread rescan = new Thread(indexer.startScan);
+
+            lock (index)
+            {
+                indexer.startScan();
+                Stopwatch watch = Stopwatch.StartNew();
+                while (oldScan.ThreadState != System.Threading.ThreadState.WaitSleepJoin)
+                {
+                    Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "The scan did not wait for the index");
+                    Thread.Sleep(1);
+                }
+
+                rescan.Start();
+                Assert.True(oldScan.Join(TimeSpan.FromSeconds(10)), "The waiting scan was not aborted");
+            }
+
+            rescan.Join();
+            waitForScan(indexer);
+            Assert.Equal(new[] { ".txt:1" }, extensionsWithCounts(indexer));
+        }
+
         [Fact]
         public void stopEndsTheScanAndAFollowingScanIndexesEverything()
         {
@@ -131,6 +164,28 @@ namespace Extension_Indexer.Tests
             indexer.startScan();
             waitForScan(indexer);
             Assert.Equal(new[] { ".dat:4000" }, extensionsWithCounts(indexer));
+        }
+
+        [Fact]
+        public void getFileListDuringAScanReturnsWholeSortedLists()
+        {
+            for (int i = 0; i < 4000; i++)
+            {
+                createFile(i + ".dat");
+            }
+
+            Indexer indexer = new Indexer(baseDirectory);
+            indexer.startScan();
+            Stopwatch watch = Stopwatch.StartNew();
+            string[] files;
+            do
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromMinutes(2), "The scan did not end");
+                files = indexer.getFileList();
+                string[] sorted = (string[])files.Clone();
+                Array.Sort(sorted);
+                Assert.Equal(sorted, files);
+            } while (files.Length < 4000);
         }
 
         [Fact]

@@ -136,7 +136,8 @@ namespace Extension_Indexer.Core
 
         public void stopScan()
         {
-            if (scanThread.ThreadState == System.Threading.ThreadState.Running)
+            // Alive covers a scan thread blocked on a lock (WaitSleepJoin), not only a Running one.
+            if (scanThread.IsAlive)
             {
                 scanThread.Abort();
             }
@@ -227,16 +228,17 @@ namespace Extension_Indexer.Core
         public string[] getFileList()
         {
             FileCollectorByExtension[] extensions;
+            List<string> fileList = new List<string>();
+
+            // The file trees are read under the lock too, since the scan may be inserting into them.
             lock (extensionsIndex)
             {
                 extensions = extensionsIndex.visitInorder();
-            }
 
-            List<string> fileList = new List<string>();
-
-            for (int i = 0; i < extensions.Length; i++)
-            {
-                fileList.AddRange(extensions[i].getFileList());
+                for (int i = 0; i < extensions.Length; i++)
+                {
+                    fileList.AddRange(extensions[i].getFileList());
+                }
             }
 
             return fileList.ToArray();
