@@ -106,8 +106,9 @@ namespace Extension_Indexer {
             if (!disabeSelectionChangedEvent) {
                 // The change kind is guessed from counts. If more items are selected than were
                 // stored, only subfolders are added. If exactly one fewer is selected, only
-                // parents are removed. Any other change runs both passes.
-                if (directoryList.SelectedItems.Count == 1) { // only one item is selected
+                // parents are removed. Any other change runs both passes, as does a click that
+                // leaves one newly picked item.
+                if (directoryList.SelectedItems.Count == 1 && e.AddedItems.Count > 0) { // only one item is selected, and it was just picked
                     fixSelectionList(true, true);
                 } else if (directoryList.SelectedItems.Count > selectionList.Count) { // selection added
                     fixSelectionList(true, false);

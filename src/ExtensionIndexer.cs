@@ -276,8 +276,10 @@ namespace Extension_Indexer {
                                     switch (cda) {
                                         case FileCollisionAction.overwrite:
                                             // The existing target is deleted first because
-                                            // File.Move does not overwrite an existing file.
-                                            File.Delete(newPath);
+                                            // File.Move does not overwrite an existing file,
+                                            // unless the target is the source file itself.
+                                            if (String.Compare(newPath, sourcePath, true) != 0)
+                                                File.Delete(newPath);
                                             File.Move(sourcePath, newPath);
 
                                             movedTheseFiles.Add(sourcePath);
@@ -629,13 +631,13 @@ namespace Extension_Indexer {
         /// </summary>
         private void Window_KeyDown(object sender, KeyEventArgs e) {
             switch (e.Key) {
-                // Delete and D do the same thing. S checks isScanning here, and startNewScan
-                // checks it too.
+                // Delete and D do the same thing. Every key checks isScanning, as the disabled
+                // buttons do, and startNewScan checks it too.
                 case Key.S: if (!isScanning) this.startNewScan(); break; //If already scanning it doesn't start anything. The user must first stop the current scan
-                case Key.U: this.updateScan(); break;
+                case Key.U: if (!isScanning) this.updateScan(); break;
                 case Key.Delete:
-                case Key.D: this.deleteFiles(); break;
-                case Key.M: this.moveFiles(); break;
+                case Key.D: if (!isScanning) this.deleteFiles(); break;
+                case Key.M: if (!isScanning) this.moveFiles(); break;
             }
         }
 
