@@ -261,7 +261,7 @@ namespace Extension_Indexer.Core
                 }
             }
 
-            return fileList.ToArray(); ;
+            return fileList.ToArray();
         }
 
         /// <summary>
