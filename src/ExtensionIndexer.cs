@@ -506,21 +506,21 @@ namespace Extension_Indexer {
                 sortFileList(sortedList, fileListBoxSort, fileListBoxSortInverted);
 
                 long
-                    tmpValue, totalFileSize = 0;
+                    fileSize, totalFileSize = 0;
 
                 for (int i = 0; i < sortedList.Count; i++) {
                     // -1 marks a file whose size could not be read, such as one deleted after the
                     // scan; it is left out of the total but still listed.
-                    tmpValue = -1;
+                    fileSize = -1;
 
                     try {
-                        tmpValue = new FileInfo(sortedList[i]).Length;
+                        fileSize = new FileInfo(sortedList[i]).Length;
                     } catch {}
                         
-                    if (tmpValue >= 0)
-                        totalFileSize += tmpValue;
+                    if (fileSize >= 0)
+                        totalFileSize += fileSize;
 
-                    this.fileListBox.Items.Add(new Controls.FilePathShower(sortedList[i], tmpValue, (string)pathLabel.Content));
+                    this.fileListBox.Items.Add(new Controls.FilePathShower(sortedList[i], fileSize, (string)pathLabel.Content));
                 }
 
                 this.totalFileSize.setText("(Tot: %)", totalFileSize);

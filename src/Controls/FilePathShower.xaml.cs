@@ -46,14 +46,14 @@ namespace Extension_Indexer.Controls
                 filePath = '.' + filePath;
             }
 
-            string currentRow = System.IO.Path.GetFileName(path);
+            string currentFileName = System.IO.Path.GetFileName(path);
             // Removes the file name from the end, leaving the directory part with its trailing
             // separator.
-            filePath = filePath.Remove(filePath.Length - currentRow.Length, currentRow.Length);
+            filePath = filePath.Remove(filePath.Length - currentFileName.Length, currentFileName.Length);
 
             relativePath.Text = filePath;
 
-            fileName.Text = currentRow;
+            fileName.Text = currentFileName;
 
             // A negative size means unknown.
             if (fileSize >= 0)
